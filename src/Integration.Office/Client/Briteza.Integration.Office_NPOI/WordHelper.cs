@@ -1,0 +1,6 @@
+namespace Briteza.Integration.Office_NPOI
+{
+    public class WordHelper
+    {
+    }
+}
