@@ -117,7 +117,7 @@ namespace Briteza.Integration.Office_NPOI
                 {
                     CellRangeAddress range = _sheet.GetMergedRegion(i);
                     _sheet.IsMergedRegion(range);
-                    if (range.ContainsRow(_cell.RowIndex) && range.ContainsColumn(_cell.ColumnIndex))
+                    if (range.IsInRange(_cell.RowIndex, _cell.ColumnIndex))
                     {
                         _rangeIndex = i;
                         _nLTRowIndex = range.FirstRow;
