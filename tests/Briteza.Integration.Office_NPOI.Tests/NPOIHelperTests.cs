@@ -28,7 +28,7 @@ namespace Briteza.Integration.Office_NPOI.Tests
             ISheet sheet = new XSSFWorkbook().CreateSheet("Sheet1");
             sheet.AddMergedRegion(new CellRangeAddress(0, 1, 0, 0));
             sheet.AddMergedRegion(new CellRangeAddress(1, 3, 1, 2));
-            ICell cell = sheet.CreateRow(2).CreateCell(2);
+            ICell cell = sheet.CreateRow(3).CreateCell(2);
 
             int nRangeIdx, nLTR, nLTC, nRBR, nRBC;
             NPOIHelper.Excel_GetCellEdge(sheet, cell, out nRangeIdx, out nLTR, out nLTC, out nRBR, out nRBC);
