@@ -145,23 +145,23 @@ namespace Briteza.Integration.Office_NPOI.Tests
                 cellDate.CellStyle = workbook.CreateCellStyle();
                 cellDate.CellStyle.DataFormat = workbook.CreateDataFormat().GetFormat("yyyy-mm-dd");
                 row.CreateCell(3).SetCellValue("不读");
-                if (bXls)
-                {
-                    row.CreateCell(4).SetCellFormula("A2&\"号\"");
-                }
+                row.CreateCell(4).SetCellFormula("A2&\"号\"");
+                row.CreateCell(5).SetCellFormula("B2*2");
+                workbook.GetCreationHelper().CreateFormulaEvaluator().EvaluateAll();
                 sheet.CreateRow(2).CreateCell(0).SetCellValue("乙");
                 sheet.CreateRow(4).CreateCell(0).SetCellValue("空行之后");
                 string strPathFile = _NewPathFile(bXls ? ".xls" : ".xlsx");
                 _Save(workbook, strPathFile);
 
-                IList<BritezaObject> lstRow = new ExcelHelper().ReadExcelInfo(strPathFile, 2, new List<string> { "A", "B", "C", "E" });
+                IList<BritezaObject> lstRow = new ExcelHelper().ReadExcelInfo(strPathFile, 2, new List<string> { "A", "B", "C", "E", "F" });
 
                 Assert.Equal(2, lstRow.Count);
                 Assert.Equal("甲", lstRow[0].GetPropVal("A"));
                 Assert.Equal(12.5.ToString(), lstRow[0].GetPropVal("B"));
                 Assert.Equal(new DateTime(2026, 12, 10).ToString(), lstRow[0].GetPropVal("C"));
                 Assert.False(lstRow[0].IsPropDefine("D"));
-                Assert.Equal(bXls ? "甲号" : "", lstRow[0].GetPropVal("E"));
+                Assert.Equal("甲号", lstRow[0].GetPropVal("E"));
+                Assert.Equal("25", lstRow[0].GetPropVal("F"));
                 Assert.Equal("2", lstRow[0].GetPropVal("*ExcelRow"));
                 Assert.Equal("乙", lstRow[1].GetPropVal("A"));
                 Assert.Equal("3", lstRow[1].GetPropVal("*ExcelRow"));

@@ -92,7 +92,12 @@ namespace Briteza.Integration.Office_NPOI
                         if (workbook.GetType().ToString() == "NPOI.HSSF.UserModel.HSSFWorkbook")
                         {
                             HSSFFormulaEvaluator eva = new HSSFFormulaEvaluator(workbook);
-                            strValue = eva.Evaluate(tmpCell).StringValue;
+                            CellValue objCellValue = eva.Evaluate(tmpCell);
+                            strValue = objCellValue.CellType == CellType.Numeric ? objCellValue.NumberValue.ToString() : objCellValue.StringValue;
+                        }
+                        else if (tmpCell.CachedFormulaResultType == CellType.String)
+                        {
+                            strValue = tmpCell.StringCellValue;
                         }
                         else
                         {
