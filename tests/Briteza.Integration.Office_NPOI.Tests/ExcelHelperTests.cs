@@ -89,6 +89,7 @@ namespace Briteza.Integration.Office_NPOI.Tests
             {
                 sheet.CreateRow(i);
             }
+            sheet.GetRow(0).CreateCell(0).SetCellValue("模板");
             sheet.GetRow(1).CreateCell(1).CellStyle = workbook.CreateCellStyle();
             sheet.AddMergedRegion(new CellRangeAddress(3, 4, 3, 4));
             _Save(workbook, strPathFile);
@@ -115,7 +116,11 @@ namespace Briteza.Integration.Office_NPOI.Tests
             Assert.Equal("张三", cellName.StringCellValue);
             Assert.Equal("DejaVu Sans", cellName.CellStyle.GetFont(wbSigned).FontName);
             Assert.Equal(14, cellName.CellStyle.GetFont(wbSigned).FontHeightInPoints);
-            Assert.Equal("2026-12-10 16:00", sheetSigned.GetRow(1).GetCell(2).StringCellValue);
+            Assert.Equal(new byte[] { 255, 0, 0 }, ((XSSFFont)cellName.CellStyle.GetFont(wbSigned)).GetXSSFColor().RGB);
+            ICell cellTime = sheetSigned.GetRow(1).GetCell(2);
+            Assert.Equal("2026-12-10 16:00", cellTime.StringCellValue);
+            Assert.Equal(14, cellTime.CellStyle.GetFont(wbSigned).FontHeightInPoints);
+            Assert.Equal(HorizontalAlignment.General, sheetSigned.GetRow(0).GetCell(0).CellStyle.Alignment);
             Assert.Equal("李四", sheetSigned.GetRow(1).GetCell(5).StringCellValue);
             Assert.NotEqual(20, sheetSigned.GetRow(1).GetCell(5).CellStyle.GetFont(wbSigned).FontHeightInPoints);
             XSSFPicture pic = Assert.IsType<XSSFPicture>(Assert.Single(((XSSFDrawing)sheetSigned.DrawingPatriarch).GetShapes()));

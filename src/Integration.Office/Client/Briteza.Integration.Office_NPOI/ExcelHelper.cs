@@ -9,6 +9,7 @@ using Briteza.Integration.Assistant;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
+using NPOI.XSSF.UserModel;
 
 namespace Briteza.Integration.Office_NPOI
 {
@@ -226,6 +227,10 @@ namespace Briteza.Integration.Office_NPOI
                     {
                         objCellInfo.SetPropVal(strTimeCell, curSignature.GetPropVal("TimeContent"));
 
+                        if (bUseTemplateFont == false && tmpFont != null && !dicCellFont.ContainsKey(strTimeCell))
+                        {
+                            dicCellFont.Add(strTimeCell, tmpFont);
+                        }
                         if (bUseTemplateFont == false && tmpFont != null && !dicCellColoer.ContainsKey(strTimeCell))
                         {
                             dicCellColoer.Add(strTimeCell, tmpColor);
@@ -370,15 +375,27 @@ namespace Briteza.Integration.Office_NPOI
                         }
                         if (_dicCellColor != null && _dicCellColor.ContainsKey(kv.Key))
                         {
+                            Color objColor = _dicCellColor[kv.Key];
+                            if (font is XSSFFont)
+                            {
+                                ((XSSFFont)font).SetColor(new XSSFColor(new byte[] { objColor.R, objColor.G, objColor.B }));
+                            }
+                            else
+                            {
+                                font.Color = ((HSSFWorkbook)workbook).GetCustomPalette().FindSimilarColor(objColor.R, objColor.G, objColor.B).Indexed;
+                            }
                             bNeedReSetStyle = true;
                         }
                         if (bNeedReSetStyle)
                         {
                             if (cellWrite.CellStyle != null)
                             {
-                                cellWrite.CellStyle.SetFont(font);
-                                cellWrite.CellStyle.Alignment = HorizontalAlignment.Center;
-                                cellWrite.CellStyle.VerticalAlignment = VerticalAlignment.Center;
+                                //单元格样式可能为默认或共用样式，复制后再修改，避免影响其他单元格
+                                style.CloneStyleFrom(cellWrite.CellStyle);
+                                style.SetFont(font);
+                                style.Alignment = HorizontalAlignment.Center;
+                                style.VerticalAlignment = VerticalAlignment.Center;
+                                cellWrite.CellStyle = style;
                             }
                             else
                             {
