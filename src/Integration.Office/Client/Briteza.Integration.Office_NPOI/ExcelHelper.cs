@@ -227,13 +227,16 @@ namespace Briteza.Integration.Office_NPOI
                     {
                         objCellInfo.SetPropVal(strTimeCell, curSignature.GetPropVal("TimeContent"));
 
-                        if (bUseTemplateFont == false && tmpFont != null && !dicCellFont.ContainsKey(strTimeCell))
+                        if (bUseTemplateFont == false && tmpFont != null)
                         {
-                            dicCellFont.Add(strTimeCell, tmpFont);
-                        }
-                        if (bUseTemplateFont == false && tmpFont != null && !dicCellColoer.ContainsKey(strTimeCell))
-                        {
-                            dicCellColoer.Add(strTimeCell, tmpColor);
+                            if (!dicCellFont.ContainsKey(strTimeCell))
+                            {
+                                dicCellFont.Add(strTimeCell, tmpFont);
+                            }
+                            if (!dicCellColoer.ContainsKey(strTimeCell))
+                            {
+                                dicCellColoer.Add(strTimeCell, tmpColor);
+                            }
                         }
                     }
                 }
