@@ -189,7 +189,7 @@ namespace Briteza.Integration.Office_NPOI
             try
             {
                 Dictionary<string, Font> dicCellFont = new Dictionary<string, Font>();
-                Dictionary<string, Color> dicCellColoer = new Dictionary<string, Color>();
+                Dictionary<string, Color> dicCellColor = new Dictionary<string, Color>();
                 BritezaObject objCellInfo = new BritezaObject();
                 foreach (BritezaObject curSignature in _lstSignature)
                 {
@@ -216,9 +216,9 @@ namespace Briteza.Integration.Office_NPOI
                             {
                                 dicCellFont.Add(strNameCell, tmpFont);
                             }
-                            if (!dicCellColoer.ContainsKey(strNameCell))
+                            if (!dicCellColor.ContainsKey(strNameCell))
                             {
-                                dicCellColoer.Add(strNameCell, tmpColor);
+                                dicCellColor.Add(strNameCell, tmpColor);
                             }
                         }
                     }
@@ -233,15 +233,15 @@ namespace Briteza.Integration.Office_NPOI
                             {
                                 dicCellFont.Add(strTimeCell, tmpFont);
                             }
-                            if (!dicCellColoer.ContainsKey(strTimeCell))
+                            if (!dicCellColor.ContainsKey(strTimeCell))
                             {
-                                dicCellColoer.Add(strTimeCell, tmpColor);
+                                dicCellColor.Add(strTimeCell, tmpColor);
                             }
                         }
                     }
                 }
 
-                _SaveCellInfo(_strPathFile, objCellInfo, dicCellFont, dicCellColoer);
+                _SaveCellInfo(_strPathFile, objCellInfo, dicCellFont, dicCellColor);
             }
             catch (Exception e)
             {
@@ -249,7 +249,7 @@ namespace Briteza.Integration.Office_NPOI
             }
         }
 
-        private static void _SaveCellInfo(string _strPathFile, BritezaObject _ObjCellInfo, Dictionary<string, Font> _dicCellFont, Dictionary<string, System.Drawing.Color> _dicCellColor)
+        private static void _SaveCellInfo(string _strPathFile, BritezaObject _objCellInfo, Dictionary<string, Font> _dicCellFont, Dictionary<string, System.Drawing.Color> _dicCellColor)
         {
             //修改文件：采用覆盖文件原始流的方式，https://github.com/tonyqus/npoi/issues/122
             //否则word插入excel对象，编辑时，对excel的操作不会真正覆盖word内部的excel文件
@@ -261,7 +261,7 @@ namespace Briteza.Integration.Office_NPOI
                 lstAllSheet.Add(workbook.GetSheetAt(j));
             }
 
-            foreach (KeyValuePair<string, string> kv in _ObjCellInfo.properties)
+            foreach (KeyValuePair<string, string> kv in _objCellInfo.properties)
             {
                 string strPos = kv.Key;
                 string[] arrPos = strPos.Replace('；', ';').Replace('：', ';').Replace(':', ';')

@@ -112,8 +112,8 @@ namespace Briteza.Integration.Office_NPOI
 
             if (_cell.IsMergedCell)
             {
-                int nMergedRegionCont = _sheet.NumMergedRegions;
-                for (int i = 0; i < nMergedRegionCont; ++i)
+                int nMergedRegionCount = _sheet.NumMergedRegions;
+                for (int i = 0; i < nMergedRegionCount; ++i)
                 {
                     CellRangeAddress range = _sheet.GetMergedRegion(i);
                     _sheet.IsMergedRegion(range);
