@@ -139,7 +139,7 @@ namespace Briteza.Integration.Office_NPOI.Tests
         {
             foreach (bool bXls in new[] { true, false })
             {
-                IWorkbook workbook = bXls ? (IWorkbook)new HSSFWorkbook() : new XSSFWorkbook();
+                IWorkbook workbook = bXls ? new HSSFWorkbook() : new XSSFWorkbook();
                 ISheet sheet = workbook.CreateSheet("Sheet1");
                 sheet.CreateRow(0).CreateCell(0).SetCellValue("标题");
                 IRow row = sheet.CreateRow(1);

@@ -249,7 +249,7 @@ namespace Briteza.Integration.Office_NPOI
             }
         }
 
-        private static void _SaveCellInfo(string _strPathFile, BritezaObject _objCellInfo, Dictionary<string, Font> _dicCellFont, Dictionary<string, System.Drawing.Color> _dicCellColor)
+        private static void _SaveCellInfo(string _strPathFile, BritezaObject _objCellInfo, Dictionary<string, Font> _dicCellFont, Dictionary<string, Color> _dicCellColor)
         {
             //修改文件：采用覆盖文件原始流的方式，https://github.com/tonyqus/npoi/issues/122
             //否则word插入excel对象，编辑时，对excel的操作不会真正覆盖word内部的excel文件
@@ -432,7 +432,7 @@ namespace Briteza.Integration.Office_NPOI
             char[] chars = column.ToUpper().ToCharArray();
             for (int i = 0; i < chars.Length; i++)
             {
-                index += ((int)chars[i] - (int)'A' + 1) * (int)Math.Pow(26, chars.Length - i - 1);
+                index += (chars[i] - 'A' + 1) * (int)Math.Pow(26, chars.Length - i - 1);
             }
             return index;
         }
@@ -456,8 +456,8 @@ namespace Briteza.Integration.Office_NPOI
                 {
                     index--;
                 }
-                column = ((char)(index % 26 + (int)'A')).ToString() + column;
-                index = (int)((index - index % 26) / 26);
+                column = ((char)(index % 26 + 'A')).ToString() + column;
+                index = (index - index % 26) / 26;
             } while (index > 0);
 
             return column;

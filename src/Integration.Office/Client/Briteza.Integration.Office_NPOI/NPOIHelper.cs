@@ -34,7 +34,7 @@ namespace Briteza.Integration.Office_NPOI
             char[] chars = column.ToUpper().ToCharArray();
             for (int i = 0; i < chars.Length; i++)
             {
-                index += ((int)chars[i] - (int)'A' + 1) * (int)Math.Pow(26, chars.Length - i - 1);
+                index += (chars[i] - 'A' + 1) * (int)Math.Pow(26, chars.Length - i - 1);
             }
             return index;
         }
@@ -57,8 +57,8 @@ namespace Briteza.Integration.Office_NPOI
                 {
                     index--;
                 }
-                column = ((char)(index % 26 + (int)'A')).ToString() + column;
-                index = (int)((index - index % 26) / 26);
+                column = ((char)(index % 26 + 'A')).ToString() + column;
+                index = (index - index % 26) / 26;
             } while (index > 0);
 
             return column;
