@@ -46,12 +46,11 @@ namespace Briteza.Integration.Office_NPOI
             IList<BritezaObject> lstRow = new List<BritezaObject>();
 
             IWorkbook workbook = NPOIHelper.OpenFile(_strPathFile);
-            ISheet sheet = null;
             if (workbook.NumberOfSheets == 0)
             {
                 return lstRow;
             }
-            sheet = workbook.GetSheetAt(0);
+            ISheet sheet = workbook.GetSheetAt(0);
 
             int rowCount = sheet.LastRowNum + 1;
             rowCount = Math.Min(rowCount, 5000);
@@ -256,9 +255,9 @@ namespace Briteza.Integration.Office_NPOI
             IWorkbook workbook = NPOIHelper.OpenFile(_strPathFile);
 
             IList<ISheet> lstAllSheet = new List<ISheet>();
-            for (int i = workbook.NumberOfSheets, j = 0; j < i; j++)
+            for (int i = 0; i < workbook.NumberOfSheets; i++)
             {
-                lstAllSheet.Add(workbook.GetSheetAt(j));
+                lstAllSheet.Add(workbook.GetSheetAt(i));
             }
 
             foreach (KeyValuePair<string, string> kv in _objCellInfo.properties)

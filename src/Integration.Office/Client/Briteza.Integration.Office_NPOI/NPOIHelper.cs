@@ -86,7 +86,6 @@ namespace Briteza.Integration.Office_NPOI
                 }
             }
 
-            _nRowIndex = _nColIndex = -1;
             _nRowIndex = int.Parse(strRow);
             _nColIndex = Excel_ColumnToIndex(strCol);
 
@@ -116,7 +115,6 @@ namespace Briteza.Integration.Office_NPOI
                 for (int i = 0; i < nMergedRegionCount; ++i)
                 {
                     CellRangeAddress range = _sheet.GetMergedRegion(i);
-                    _sheet.IsMergedRegion(range);
                     if (range.IsInRange(_cell.RowIndex, _cell.ColumnIndex))
                     {
                         _rangeIndex = i;
