@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using Briteza.Base.Object;
 using Briteza.Integration.Assistant;
-using Briteza.Integration.Office_NPOI;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;

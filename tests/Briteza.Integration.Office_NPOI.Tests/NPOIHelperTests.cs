@@ -1,5 +1,4 @@
 using System;
-using Briteza.Integration.Office_NPOI;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
 using NPOI.XSSF.UserModel;

@@ -8,7 +8,6 @@ using Briteza.Base.Object;
 using Briteza.Integration.Assistant;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
-using NPOI.SS.Util;
 using NPOI.XSSF.UserModel;
 
 namespace Briteza.Integration.Office_NPOI

@@ -3,7 +3,6 @@ using System.IO;
 using System.Text.RegularExpressions;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
-using NPOI.XSSF.UserModel;
 
 namespace Briteza.Integration.Office_NPOI
 {
