@@ -393,16 +393,11 @@ namespace Briteza.Integration.Office_NPOI
                             {
                                 //单元格样式可能为默认或共用样式，复制后再修改，避免影响其他单元格
                                 style.CloneStyleFrom(cellWrite.CellStyle);
-                                style.SetFont(font);
                                 style.Alignment = HorizontalAlignment.Center;
                                 style.VerticalAlignment = VerticalAlignment.Center;
-                                cellWrite.CellStyle = style;
                             }
-                            else
-                            {
-                                style.SetFont(font);
-                                cellWrite.CellStyle = style;
-                            }
+                            style.SetFont(font);
+                            cellWrite.CellStyle = style;
                         }
                         #endregion
                     }
